@@ -1,0 +1,19 @@
+// Stand-in for BepInEx's plugin attribute, not the real BepInEx.
+using System;
+
+namespace BepInEx;
+
+[AttributeUsage(AttributeTargets.Class)]
+public class BepInPlugin : Attribute
+{
+    public BepInPlugin(string GUID, string Name, string Version)
+    {
+        this.GUID = GUID;
+        this.Name = Name;
+        this.Version = Version;
+    }
+
+    public string GUID { get; }
+    public string Name { get; }
+    public string Version { get; }
+}
