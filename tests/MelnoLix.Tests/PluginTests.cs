@@ -22,6 +22,9 @@ public class PluginTests
         if (File.Exists(ConfigPath))
             File.Delete(ConfigPath);
         Recolor.Broken = false;
+        // The layout's tests change these static switches; the window is drawn as the game has it.
+        GUI.enabled = true;
+        LanteFen.EvrivikGui.Themed = true;
         Console.SetOut(_log);
         Host.Start();
         Host.Frame();
