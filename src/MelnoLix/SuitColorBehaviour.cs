@@ -77,8 +77,8 @@ public class SuitColorBehaviour : MonoBehaviour
             Plugin.SuitColor.Value = Plugin.Hex(typed);
         _typed = text;
 
-        var recolorOutline = _layout.Toggle(Plugin.RecolorOutline.Value, "Teinter aussi le contour");
-        if (recolorOutline != Plugin.RecolorOutline.Value)
+        var recolorOutline = _layout.Toggle(outline, "Teinter aussi le contour");
+        if (recolorOutline != outline)
             Plugin.RecolorOutline.Value = recolorOutline;
         if (_layout.Button("Couleur d'origine"))
             Plugin.SuitColor.Value = Plugin.Original;
