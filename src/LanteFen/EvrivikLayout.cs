@@ -302,7 +302,8 @@ internal class EvrivikLayout
             GUI.Box(knob, "");
         }
         var e = Event.current;
-        if (e.type == EventType.MouseDown && EvrivikGui.Contains(rect, e.mousePosition))
+        // Disabled GUI never grabs the slider, as it reports no clicks to buttons.
+        if (GUI.enabled && e.type == EventType.MouseDown && EvrivikGui.Contains(rect, e.mousePosition))
         {
             _activeSlider = key;
             EvrivikGui.Use(e);
@@ -320,8 +321,9 @@ internal class EvrivikLayout
                 || e.type == EventType.Used;
             if (drag)
             {
-                // Math.Max keeps a zero-width track from dividing by zero.
-                var pos = Mathf.Clamp01((e.mousePosition.x - track.x) / Math.Max(1, track.width));
+                // Clicks map over the knob's travel, centre to centre, so pressing the knob where
+                // it stands keeps the value. Math.Max keeps a track of 12 px or less from dividing by zero.
+                var pos = Mathf.Clamp01((e.mousePosition.x - track.x - 6) / Math.Max(1, track.width - 12));
                 value = min + pos * (max - min);
             }
         }
@@ -336,7 +338,8 @@ internal class EvrivikLayout
         var e = Event.current;
         if (e.type == EventType.MouseDown)
         {
-            if (EvrivikGui.Contains(rect, e.mousePosition))
+            // Disabled GUI never takes the focus; any other click drops it.
+            if (GUI.enabled && EvrivikGui.Contains(rect, e.mousePosition))
             {
                 _focusedField = key;
                 focused = true;

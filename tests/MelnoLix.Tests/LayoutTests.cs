@@ -95,6 +95,10 @@ public class LayoutTests
     {
         var text = "ab";
         void Field() => text = _layout.TextField(text, 3);
+        GUI.enabled = false;
+        Run(Mouse(EventType.MouseDown, 20, 15), Field);
+        Assert.False(EvrivikLayout.IsTyping);
+        GUI.enabled = true;
         Run(Mouse(EventType.MouseDown, 20, 15), Field);
         Assert.True(EvrivikLayout.IsTyping);
         Run(Key(KeyCode.None, 'c'), Field);
@@ -113,6 +117,10 @@ public class LayoutTests
     {
         var value = 0f;
         void Slider() => value = _layout.Slider(value, 0, 10);
+        GUI.enabled = false;
+        Run(Mouse(EventType.MouseDown, 160, 15), Slider);
+        Assert.Equal(0, value);
+        GUI.enabled = true;
         Run(Mouse(EventType.MouseDown, 10, 15), Slider);
         Run(Mouse(EventType.MouseDrag, 160, 15), Slider);
         Assert.Equal(5, value, 3);
