@@ -42,10 +42,10 @@ internal static class Recolor
         Plugin.TryParse(Plugin.SuitColor.Value, out var dest);
         Plugin.TryParse(Plugin.Original, out var src);
         Hsv.From(dest, out _h, out var sDest, out var vDest);
-        Hsv.From(src, out _, out var hSrc, out var vSrc);
+        Hsv.From(src, out _, out var sSrc, out var vSrc);
         // The factors are destination saturation and value divided by those of Original. Shift
         // multiplies each pixel by them, so the shading relative to the original suit is kept.
-        _sFactor = sDest / hSrc;
+        _sFactor = sDest / sSrc;
         _vFactor = vDest / vSrc;
     }
 
